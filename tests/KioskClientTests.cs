@@ -59,9 +59,8 @@ public class KioskClientTests
         var before = File.Exists(crashLog) ? new FileInfo(crashLog).Length : 0;
         File.WriteAllText(Path.Combine(dir, "appsettings.json"), "{ broken");
         using var client = Start("600");
-        var error = client.StandardError.ReadToEnd();
         Assert.True(client.WaitForExit(30000));
-        Assert.Contains("FATAL: Unhandled exception", error);
+        Assert.Contains("FATAL: Unhandled exception", client.StandardError.ReadToEnd());
         Assert.True(new FileInfo(crashLog).Length > before);
     }
 }
