@@ -12,9 +12,8 @@ try
     var handle = ConsoleWindow.GetConsoleWindow();
     if (handle != IntPtr.Zero)
     {
-        // 6 is SW_MINIMIZE: the window is minimised, not hidden, so it stays reachable on the
-        // taskbar.
-        ConsoleWindow.ShowWindow(handle, 6); // SW_MINIMIZE
+        // 0 is SW_HIDE: the window is hidden and leaves the taskbar, so kiosk users can't restore it.
+        ConsoleWindow.ShowWindow(handle, 0); // SW_HIDE
     }
 }
 catch
